@@ -366,6 +366,8 @@ namespace LecStore
 		#region 逐个下载媒体文件----------------------
 		private void bkWorkStartStore_DoWork(object sender, DoWorkEventArgs e)
 		{
+			// 控件只能在界面线程上设置
+			if (InvokeRequired) { Invoke(new DoWorkEventHandler(bkWorkStartStore_DoWork), sender, e); return; }
 			log.Write("bkWorkStartStore_DoWork()");
 			bool bResult = false;
 			if (bIsCancel)  	return;

@@ -1,0 +1,24 @@
+using System;
+using System.Configuration;
+using System.Windows.Forms;
+
+namespace LecStore
+{
+	static class Program
+	{
+		/// <summary>
+		/// LecStore.exe MediaName ChapterNum RecordType MediaID SavePath
+		/// </summary>
+		[STAThread]
+		static void Main(string[] args)
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			FrmExport frm = new FrmExport(args[0], int.Parse(args[1]), args[2]);
+			frm.MediaId = int.Parse(args[3]);
+			frm.SavePath = args[4];
+			frm.m_dataSvr = new Miredex.DataSvr.DataSvr(ConfigurationManager.ConnectionStrings["LecStore"].ConnectionString);
+			frm.ShowDialog();
+		}
+	}
+}
