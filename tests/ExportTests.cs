@@ -24,8 +24,9 @@ namespace LecStore.Tests
 
 		public WordExport()
 		{
-			Sql("delete from tRemarkAndIndexes where MediaID in (@a, @b)", 7, 8);
-			Sql("insert into tRemarkAndIndexes (MediaID, SeekTime, Remark) values (@a, 30, 'second'), (@b, 5, 'other'), (@a, 10, 'first')", 7, 8);
+			Sql("delete from tRemarkAndIndexes where MediaID in (@p0, @p1)", 7, 8);
+			Sql("insert into tRemarkAndIndexes (MediaID, SeekTime, Remark) values (@p0, @p1, @p2), (@p3, @p4, @p5), (@p6, @p7, @p8)",
+				7, 30, "second", 8, 5, "other", 7, 10, "first");
 			Export.Start("word 2 df 7");
 			Export.WaitFor(() => File.Exists(Export.In("list.xml")));
 			Export.ClickButton();
@@ -35,21 +36,20 @@ namespace LecStore.Tests
 			Export.Close();
 		}
 
-		static void Sql(string sql, int a, int b)
+		static void Sql(string sql, params object[] values)
 		{
 			using (MySqlConnection conn = new MySqlConnection(Export.Config.ConnectionStrings.ConnectionStrings["LecStore"].ConnectionString))
 			using (MySqlCommand cmd = new MySqlCommand(sql, conn))
 			{
 				conn.Open();
-				cmd.Parameters.AddWithValue("@a", a);
-				cmd.Parameters.AddWithValue("@b", b);
+				for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
 				cmd.ExecuteNonQuery();
 			}
 		}
 
 		public void Dispose()
 		{
-			Sql("delete from tRemarkAndIndexes where MediaID in (@a, @b)", 7, 8);
+			Sql("delete from tRemarkAndIndexes where MediaID in (@p0, @p1)", 7, 8);
 			Export.Dispose();
 		}
 	}
