@@ -8,8 +8,6 @@ namespace LecStore.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
         internal Resources() {
         }
         
@@ -22,108 +20,99 @@ namespace LecStore.Properties {
             }
         }
         
-        internal static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         internal static string Export_tips_1 {
             get {
-                return ResourceManager.GetString("Export_tips_1", resourceCulture);
+                return ResourceManager.GetString("Export_tips_1");
             }
         }
         
         internal static string Export_tips_2 {
             get {
-                return ResourceManager.GetString("Export_tips_2", resourceCulture);
+                return ResourceManager.GetString("Export_tips_2");
             }
         }
         
         internal static string Export_tips_3 {
             get {
-                return ResourceManager.GetString("Export_tips_3", resourceCulture);
+                return ResourceManager.GetString("Export_tips_3");
             }
         }
         
         internal static string Export_tips_4 {
             get {
-                return ResourceManager.GetString("Export_tips_4", resourceCulture);
+                return ResourceManager.GetString("Export_tips_4");
             }
         }
         
         internal static string Export_tips_5 {
             get {
-                return ResourceManager.GetString("Export_tips_5", resourceCulture);
+                return ResourceManager.GetString("Export_tips_5");
             }
         }
         
         internal static string Export_tips_6 {
             get {
-                return ResourceManager.GetString("Export_tips_6", resourceCulture);
+                return ResourceManager.GetString("Export_tips_6");
             }
         }
         
         internal static string Export_tips_7 {
             get {
-                return ResourceManager.GetString("Export_tips_7", resourceCulture);
+                return ResourceManager.GetString("Export_tips_7");
             }
         }
         
         internal static string Export_tips_8 {
             get {
-                return ResourceManager.GetString("Export_tips_8", resourceCulture);
+                return ResourceManager.GetString("Export_tips_8");
             }
         }
         
         internal static string Export_tips_9 {
             get {
-                return ResourceManager.GetString("Export_tips_9", resourceCulture);
+                return ResourceManager.GetString("Export_tips_9");
             }
         }
         
         internal static string Export_tips_10 {
             get {
-                return ResourceManager.GetString("Export_tips_10", resourceCulture);
+                return ResourceManager.GetString("Export_tips_10");
             }
         }
         
         internal static string Export_tips_11 {
             get {
-                return ResourceManager.GetString("Export_tips_11", resourceCulture);
+                return ResourceManager.GetString("Export_tips_11");
             }
         }
         
         internal static string Export_tips_12 {
             get {
-                return ResourceManager.GetString("Export_tips_12", resourceCulture);
+                return ResourceManager.GetString("Export_tips_12");
             }
         }
         
         internal static string Export_tips_13 {
             get {
-                return ResourceManager.GetString("Export_tips_13", resourceCulture);
+                return ResourceManager.GetString("Export_tips_13");
             }
         }
         
         internal static string Export_tips_14 {
             get {
-                return ResourceManager.GetString("Export_tips_14", resourceCulture);
+                return ResourceManager.GetString("Export_tips_14");
             }
         }
         
         internal static string Export_tips_15 {
             get {
-                return ResourceManager.GetString("Export_tips_15", resourceCulture);
+                return ResourceManager.GetString("Export_tips_15");
             }
         }
         
         internal static string Export_tips_16 {
             get {
-                return ResourceManager.GetString("Export_tips_16", resourceCulture);
+                return ResourceManager.GetString("Export_tips_16");
             }
         }
     }
