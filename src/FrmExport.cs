@@ -466,6 +466,8 @@ namespace LecStore
 						if (!File.Exists(strUtilFile))
 						{
 							log.Write(string.Format("** [WARNING] [{0}] Cann't Find.",strUtilFile));
+							lblMessage.Text = string.Format("[{0}] can't be found.", strUtilFile);
+							btnCancel.Text =  LecStore.Properties.Resources.Export_tips_14;
 							return ;
 						}
 						log.Write("Start Transform *.f4v --> mp4");
@@ -513,6 +515,8 @@ namespace LecStore
 						if (!File.Exists(strUtilFile))
 						{
 							log.Write(string.Format("** [WARNING] [{0}] Cann't Find.",strUtilFile));
+							lblMessage.Text = string.Format("[{0}] can't be found.", strUtilFile);
+							btnCancel.Text =  LecStore.Properties.Resources.Export_tips_14;
 							return ;
 						}
 						log.Write("Start Transform *.mp4 --> mp4");
@@ -610,6 +614,7 @@ namespace LecStore
             if (nConnRes == 0)
 			{
                 System.Windows.Forms.MessageBox.Show(LecStore.Properties.Resources.Export_tips_15);
+				timerWriteListXml.Stop();
 				btnCancel.Enabled = true;
 				return ;
 			}
@@ -691,7 +696,7 @@ namespace LecStore
 					if (strFMSMsg.Length >= 1 && strFMSMsg.Substring(0,1) == "L")
 					{
 						string[] arrMsg = strFMSMsg.Split(',');
-						if (arrMsg.Length > 1)
+						if (arrMsg.Length > 2)
 						{
 							string strStreamName = arrMsg[1];
 							string strVideoLength = arrMsg[2];
@@ -702,7 +707,7 @@ namespace LecStore
 								string strTempValue = strStreamName.Remove(strStreamName.Length - 4, 4) + ".mp4";
 								strTempValue = strTempValue.Remove(0, 4);
 								drNew["StreamName"] = strTempValue;
-								drNew["VideoLength"] = float.Parse(strVideoLength);
+								drNew["VideoLength"] = float.Parse(strVideoLength, System.Globalization.CultureInfo.InvariantCulture);
 								ds.Tables[0].Rows.Add(drNew);
 							}
 							#endregion
@@ -731,6 +736,7 @@ namespace LecStore
 		/// Tick方法的理想状态是，在Xml写好之后，tick退出
 		/// 如果在没有写完时，发生异常，则在日志中记录信息
 		/// 然后继续Tick
+		/// 异常信息也显示在窗口上，按钮改为 Close
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
@@ -748,6 +754,9 @@ namespace LecStore
 					log.Write(string.Format("** Exception [{0}] in WriteXml()", ex.GetType().ToString()));
 					log.Write(string.Format("** Exception Message [{0}] in WriteXml()", ex.Message));
 					log.Write(string.Format("** Exception StackTrace [{0}] in WriteXml()", ex.StackTrace));
+					lblMessage.Text = ex.Message;
+					btnCancel.Text =  LecStore.Properties.Resources.Export_tips_14;
+					btnCancel.Enabled = true;
 				}
 				GetStreamLenthFinished = false;
 			}
@@ -780,14 +789,16 @@ namespace LecStore
 			prog.Minimum = 0;
 			prog.Value = 0;
 			bool flag = true;
+			HttpWebResponse myrp = null;
+			Stream so = null;
 			try
 			{
 				HttpWebRequest Myrq = (HttpWebRequest)HttpWebRequest.Create(URL);
-				HttpWebResponse myrp = (HttpWebResponse)Myrq.GetResponse();
+				myrp = (HttpWebResponse)Myrq.GetResponse();
 				long totalBytes = myrp.ContentLength;
 
 				Stream st = myrp.GetResponseStream();
-				Stream so = new FileStream(filename, FileMode.Create);
+				so = new FileStream(filename, FileMode.Create);
 				//复制文件大小
 				int copyFileBufferSize = GetCopyFileBufferSize(totalBytes);
 				//设置缓冲区
@@ -840,6 +851,12 @@ namespace LecStore
 				log.Write("** Exception:" + ex.GetType().ToString());
 				log.Write("** Exception:" + ex.Message);
 				log.Write("** Exception Statck" + ex.StackTrace);
+			}
+			finally
+			{
+				// 出错时也关闭文件和连接
+				if (so != null) so.Close();
+				if (myrp != null) myrp.Close();
 			}
 			return flag;
 		}

@@ -26,6 +26,8 @@ namespace LecStore.Tests
 		public ManualResetEvent Stall;
 		/// <summary>FMS_STREAMS, the media server's streams folder; null leaves it unset</summary>
 		public string FmsStreams;
+		/// <summary>LANG, the user's locale; null leaves it as the tests run</summary>
+		public string Lang;
 
 		readonly string served;
 		readonly HttpListener listener = new HttpListener();
@@ -49,6 +51,7 @@ namespace LecStore.Tests
 			psi.EnvironmentVariables["ComSpec"] = Path.Combine(Root, "stubs/cmd.exe");
 			psi.EnvironmentVariables.Remove("FMS_STREAMS");
 			if (FmsStreams != null) psi.EnvironmentVariables["FMS_STREAMS"] = FmsStreams;
+			if (Lang != null) psi.EnvironmentVariables["LANG"] = Lang;
 			process = Process.Start(psi);
 		}
 

@@ -87,6 +87,23 @@ namespace LecStore.Tests
 		}
 
 		[Fact]
+		public void DownloadsAChapterOfTwentyMegabytes()
+		{
+			string streams = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "largestreams");
+			Directory.CreateDirectory(streams);
+			byte[] data = File.ReadAllBytes(Path.Combine(Export.Streams, "Hword_d_000.f4v"));
+			Array.Resize(ref data, data.Length + 20000000);
+			File.WriteAllBytes(Path.Combine(streams, "Hlarge_d_000.f4v"), data);
+			using (Export export = new Export(streams))
+			{
+				export.Start("large 1 d 7");
+				Assert.True(Export.WaitFor(() => File.Exists(export.In("list.xml"))));
+				Encoding.ASCII.GetBytes("mp42").CopyTo(data, 8);
+				Assert.Equal(data, File.ReadAllBytes(export.In("Hlarge_d_000.mp4")));
+			}
+		}
+
+		[Fact]
 		public void ConvertsTheF4vFilesToMp4()
 		{
 			foreach (string f in WordFiles)
@@ -113,6 +130,20 @@ namespace LecStore.Tests
 			Assert.Equal(new[] { "Hword_d_000.mp4 12.5", "Hword_f_000.mp4 30", "Hword_d_001.mp4 45.25", "Hword_f_001.mp4 61" },
 				ds.Tables["ChapterInfo"].Select().Select(r => r["StreamName"] + " " + r["VideoLength"]));
 			Assert.True(fixture.Closed);
+		}
+
+		[Fact]
+		public void ListsTheLengthsWhereTheDecimalSeparatorIsAComma()
+		{
+			using (Export export = new Export(Export.Streams))
+			{
+				export.Lang = "de_DE.UTF-8";
+				export.Start("word 1 d 7");
+				Assert.True(Export.WaitFor(() => File.Exists(export.In("list.xml"))));
+				DataSet ds = new DataSet();
+				ds.ReadXml(export.In("list.xml"));
+				Assert.Equal("12.5", ds.Tables["ChapterInfo"].Rows[0]["VideoLength"]);
+			}
 		}
 
 		[Fact]
