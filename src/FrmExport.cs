@@ -788,7 +788,7 @@ namespace LecStore
 			log.Write(string.Format("DownloadFile(),URL:[{0}],filename:[{1}]",URL, filename));
 			prog.Minimum = 0;
 			prog.Value = 0;
-			bool flag = true;
+			bool bResult = true;
 			HttpWebResponse myrp = null;
 			Stream so = null;
 			try
@@ -802,7 +802,7 @@ namespace LecStore
 				//复制文件大小
 				int copyFileBufferSize = GetCopyFileBufferSize(totalBytes);
 				//设置缓冲区
-				byte[] by = new byte[copyFileBufferSize];
+				byte[] buffer = new byte[copyFileBufferSize];
 				//计算大小
 				if (totalBytes % copyFileBufferSize != 0)
 				{
@@ -813,23 +813,23 @@ namespace LecStore
 					prog.Maximum = (int)(totalBytes / copyFileBufferSize);
 				}
 
-				long so1 = 0;
-				int osize = st.Read(by, 0, (int)by.Length);
-				while (osize > 0)
+				long bytesCopied = 0;
+				int bytesRead = st.Read(buffer, 0, buffer.Length);
+				while (bytesRead > 0)
 				{
 					if (bIsCancel)
 					{
-						flag = false;
+						bResult = false;
 						break;
 					}
 					Application.DoEvents();
-					so.Write(by, 0, osize);
-					so1 = so1 + osize;
-					if (so1 != totalBytes)   //非最后一次缓冲区
-						prog.Value = (int)(so1 / copyFileBufferSize);
+					so.Write(buffer, 0, bytesRead);
+					bytesCopied = bytesCopied + bytesRead;
+					if (bytesCopied != totalBytes)   //非最后一次缓冲区
+						prog.Value = (int)(bytesCopied / copyFileBufferSize);
 					else  //最后一次缓冲区
 						prog.Value = prog.Maximum;
-					osize = st.Read(by, 0, (int)by.Length);
+					bytesRead = st.Read(buffer, 0, buffer.Length);
 				}
 
 				so.Close();
@@ -837,7 +837,7 @@ namespace LecStore
 			}
 			catch (Exception ex)
 			{
-				flag = false;
+				bResult = false;
 				if (ex.Message.IndexOf("404") > -1)
 				{
 					lblMessage.Text = ex.Message;
@@ -858,7 +858,7 @@ namespace LecStore
 				if (so != null) so.Close();
 				if (myrp != null) myrp.Close();
 			}
-			return flag;
+			return bResult;
 		}
 
 		/// <summary>
