@@ -644,13 +644,13 @@ namespace LecStore
 		/// <summary>
 		/// 调用Fms的Server.CallServer()方法获得流媒体的总时长
 		/// </summary>
-		private static int MyCallBack(string str1)
+		private static int MyCallBack(string strFMSMsg)
 		{
 			callServerCount++;
 			log.Write(string.Format("MyCallBack,callServerCount:{0},arrNeedDwnFiles.Count:{1}",callServerCount.ToString(), arrNeedDwnFiles.Count.ToString()));
-			log.Write(string.Format("MyCallBack,Fms Return Message:[{0}]",str1));
+			log.Write(string.Format("MyCallBack,Fms Return Message:[{0}]",strFMSMsg));
 			// 将返回消息 添加到数组中
-			arrFMSMsg.Add(str1);
+			arrFMSMsg.Add(strFMSMsg);
 			if (callServerCount < arrNeedDwnFiles.Count)
 			{
 				if (pConnectInfo != IntPtr.Zero)
