@@ -630,7 +630,7 @@ namespace LecStore
                     if (RtmpSDK_GetConnState(pConnectInfo) == 1)
 					{
 						string[] Params = new string[3];
-						Params[0] = "GetStreamLength2";
+						Params[0] = RtmpService.GET_STREAM_LENGTH2;
 						Params[1] = "mp4:" + arrNeedDwnFiles[callServerCount];
 						Params[2] = "LecStore";
 						log.Write(string.Format("RtmpSDK_CallServer, CallServerCount:{0} , FileName:{1}",callServerCount.ToString(),arrNeedDwnFiles[callServerCount].ToString()));
@@ -658,7 +658,7 @@ namespace LecStore
                     if (RtmpSDK_GetConnState(pConnectInfo) == 1)
 					{
 						string[] Params = new string[3];
-						Params[0] = "GetStreamLength2";
+						Params[0] = RtmpService.GET_STREAM_LENGTH2;
 						Params[1] = "mp4:" + arrNeedDwnFiles[callServerCount];
 						Params[2] = "LecStore";
 						log.Write(string.Format("RtmpSDK_CallServer, CallServerCount:{0} , FileName:{1}",callServerCount.ToString(),arrNeedDwnFiles[callServerCount].ToString()));
